@@ -40,13 +40,13 @@ public class SortingController : MonoBehaviour
     // 相当于手写的两段线性映射
     private static int GetSortWeight(int pos)
     {
-        // Inner slots 3 and 4 get higher weights and draw on top of outer slots, and off-stage
-        // characters draw above all of them.
+        // On each side the inner slot (3 or 4) gets the higher weight and draws on top of the outer
+        // slots, the left side draws over the right, and off-stage characters draw above all of them.
         return pos switch
         {
-            1 => 6,
+            1 => 4,
             2 => 5,
-            3 => 4,
+            3 => 6,
             6 => 1,
             5 => 2,
             4 => 3,
