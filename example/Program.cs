@@ -84,7 +84,7 @@ public class Scene
 
     public void Run(float seconds)
     {
-        for (var i = 0; i < seconds * 60 && !Engine.quitting; i++) Engine.Step(1f / 60f);
+        for (var i = 0; i < MathF.Round(seconds * 60) && !Engine.quitting; i++) Engine.Step(1f / 60f);
     }
 
     public string Screen()
