@@ -8,7 +8,7 @@ using UnityEngine;
 
 namespace Yarn.Unity
 {
-    public enum RegistrationType { Compilation, Runtime }
+    public enum RegistrationType { Runtime }
 
     public interface IActionRegistration
     {
