@@ -72,12 +72,12 @@ public class Character : MonoBehaviour
     private void Awake()
     {
         // 静态维护角色名字-角色对象集合
-        Characters.Add(characterName, this);
+        Characters[characterName] = this;
         
         // 获取立绘对应组件
         _rectTransform = (RectTransform)transform;
-        // Awake adds to a static dictionary, so a second character with the same characterName, or
-        // reloading the scene without clearing it, throws on Add.
+        // A character with the same characterName replaces the earlier entry, such as one destroyed
+        // when the scene was loaded again.
         _image = GetComponent<Image>();
     }
     

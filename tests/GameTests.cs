@@ -4,12 +4,13 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// The engine stand-in is one per process, and a character's name can be built only once.
+// The engine stand-in is one per process.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 public class GameTests
 {
-    private static readonly Scene Scene = Scene.Build(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Story.yarn")));
+    private static readonly string Story = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Story.yarn"));
+    private static Scene Scene = Scene.Build(Story);
     private static readonly string FirstScreen;
 
     static GameTests()
@@ -49,6 +50,16 @@ public class GameTests
     public void StartingTheSceneShowsTheFirstLine()
     {
         Assert.StartsWith("林雨琪: 哥哥，外面下雨了。\n", FirstScreen);
+    }
+
+    [Fact]
+    public void LoadingTheSceneAgainStartsTheStoryOverWithTheNewCharacters()
+    {
+        foreach (var part in new Component[] { Scene.stage, Scene.audioManager, Scene.nameText, Scene.chatText, Scene.options, Scene.cover, Scene.runner })
+            UnityEngine.Object.Destroy(part.gameObject);
+        Scene = Scene.Build(Story);
+        Scene.Run(0.1f);
+        Assert.Equal(FirstScreen, Scene.Screen());
     }
 
     [Fact]
