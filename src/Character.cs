@@ -6,7 +6,6 @@ using UnityEngine.UI;
 
 /// <summary>
 /// 本脚本用于控制游戏内角色立绘的所有相关功能，包括显示/隐藏、切换表情、跳动动画、左右翻转等
-/// （🔶1）
 /// </summary>
 public class Character : MonoBehaviour
 {
@@ -22,7 +21,7 @@ public class Character : MonoBehaviour
     // 角色立绘RectTransform组件
     public RectTransform _rectTransform;
     
-    // 角色当前所有可用表情名称（🔶2）
+    // 角色当前所有可用表情名称
     public List<string> spriteNames;
     // 对应上面表情的图片资产列表
     public List<Sprite> initSprites;  
@@ -42,7 +41,7 @@ public class Character : MonoBehaviour
     /// </summary>
     private const float DefaultX1 = -700f;
     
-    // 进出场动画参数（🔶3）
+    // 进出场动画参数
     public float defaultAnimDuration = 0.45f; // 默认动画时长（秒）
     /// <summary>
     /// The same duration and ease drive entrance, exit and both halves of a move, so a move between
@@ -50,7 +49,7 @@ public class Character : MonoBehaviour
     /// </summary>
     public Ease defaultEase = Ease.InOutBounce;       // 默认动画插值类型
     
-    // 跳动动画相关变量（🔶3）
+    // 跳动动画相关变量
     private int jumpCount = 0; // 跳动次数统计
     /// <summary>
     /// Cleared only by the jump tween's completion callback; if that tween is completed early by an
@@ -116,7 +115,7 @@ public class Character : MonoBehaviour
             return;
         }
         
-        // 舞台内外，目标位置都可变更(🔶4)
+        // 舞台内外，目标位置都可变更
         if (CharacterIsInStage())
         {
             if (ValueIsInStage(newPos))
@@ -145,7 +144,7 @@ public class Character : MonoBehaviour
         }
     }
     
-    // 跳动动画调控方法,会与其他跳动动画中断，设置原因是聊天界面抖动与舞台动画冲突时无法还原(🔶5)
+    // 跳动动画调控方法,会与其他跳动动画中断，设置原因是聊天界面抖动与舞台动画冲突时无法还原
     public void AnimTalkJump()
     {
         // 防跳动叠加

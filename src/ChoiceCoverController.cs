@@ -13,7 +13,7 @@ public class ChoiceCoverController : MonoBehaviour
 
     void Update()
     {
-        // 检测Option Item(Clone)物体状态变化，遮罩变化(🔶1)
+        // 检测Option Item(Clone)物体状态变化，遮罩变化
         var hasOptions = CheckForOptions();
         // Tweening only on a state change avoids restarting the fade every frame.
         if (hasOptions != _lastHasActiveOptions)

@@ -11,7 +11,7 @@ public class GameStartController : MonoBehaviour
     /// </summary>
     void Start()
     {
-        // 脚本开始(🔶1)
+        // 脚本开始
         dialogueRunner.StartDialogue(startNodeName);
     }
 }

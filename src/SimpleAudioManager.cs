@@ -12,7 +12,7 @@ public class SimpleAudioManager : MonoBehaviour
     // 存储所有当前播放中的实例
     private readonly List<AudioSource> _activeSources = new();
 
-    // 播放音效的方法(🔶1)
+    // 播放音效的方法
     public void PlaySound(string soundName, bool cycle = true)
     {
         // 在资产中查找对应名称的音频剪辑
@@ -62,7 +62,7 @@ public class SimpleAudioManager : MonoBehaviour
         endSequence.ChainCallback(() => _activeSources.Remove(source));
     }
 
-    // 希望停止播放音效的方法(🔶2)
+    // 希望停止播放音效的方法
     public void StopPlaySound(string soundName)
     {
         // 查找所有播放对应音频的音源
@@ -84,7 +84,7 @@ public class SimpleAudioManager : MonoBehaviour
         }
     }
 
-    // 停止所有音效的方法，主要为保持脚本语义统一(🔶3)
+    // 停止所有音效的方法，主要为保持脚本语义统一
     public void StopPlayAllSound()
     {
         // 销毁所有音效对象，更加响应式的无需管理上面fadeTween的计时器对象

@@ -7,7 +7,7 @@ public class SortingController : MonoBehaviour
     public List<Character> children = new();
     public int remainingTimes;
 
-    // 绑定Character中对应字段(🔶1)
+    // 绑定Character中对应字段
     private void Awake()
     {
         foreach (var child in children)

@@ -5,13 +5,13 @@ namespace Yarn
 {
     public class YarnFuncExtension: MonoBehaviour
     {
-        // 要分配的DialogueRunner(🔶1)
+        // 要分配的DialogueRunner
         public DialogueRunner dialogueRunner;
         // 要分配的管理器
         public SimpleAudioManager simpleAudioManager;
         public CharacterNameListener characterNameListener;
         
-        // 脚本绑定(🔶3)
+        // 脚本绑定
         private void Awake()
         {
             // Yarn command names are bound to these handlers; scripts must use exactly these names
@@ -42,7 +42,7 @@ namespace Yarn
             Character.GetCharacter(characterName).EditPosition(position);
         }
         
-        // 传递command参数到脚本脚本管理器对象(🔶4)
+        // 传递command参数到脚本脚本管理器对象
         private void PlaySound(string soundName, bool cycle = true)
         {
             simpleAudioManager.PlaySound(soundName, cycle);
@@ -58,7 +58,7 @@ namespace Yarn
             simpleAudioManager.StopPlayAllSound();
         }
         
-        // 退出游戏（游戏内不会执行该方法）(🔶1)
+        // 退出游戏（游戏内不会执行该方法）
         private void Quit()
         {
             // Application.Quit has no effect in the Unity editor.
