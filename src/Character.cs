@@ -71,12 +71,12 @@ public class Character : MonoBehaviour
     private void Awake()
     {
         // 静态维护角色名字-角色对象集合
+        // A character with the same characterName replaces the earlier entry, such as one destroyed
+        // when the scene was loaded again.
         Characters[characterName] = this;
         
         // 获取立绘对应组件
         _rectTransform = (RectTransform)transform;
-        // A character with the same characterName replaces the earlier entry, such as one destroyed
-        // when the scene was loaded again.
         _image = GetComponent<Image>();
     }
     
@@ -155,14 +155,14 @@ public class Character : MonoBehaviour
         // The jump is based on the slot's rest position rather than the current position, so it
         // also snaps back to rest after an interrupted move.
         Vector2 position = GetTargetPosition(nowPos);
-        // 0.2s per cycle over 4 cycles in Rewind mode gives two up-and-down bounces lasting 0.8s
-        // in total.
         Vector2 upPosition = position + new Vector2(0, 40);
         
         // 强制中断所有当前动画
         Tween.CompleteAll(_rectTransform);
         
         // 创建位置循环动画（上移→回到原位）
+        // 0.2s per cycle over 4 cycles in Rewind mode gives two up-and-down bounces lasting 0.8s
+        // in total.
         var t = Tween.UIAnchoredPosition(
             _rectTransform, 
             position, 
